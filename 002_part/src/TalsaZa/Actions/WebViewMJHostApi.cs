@@ -49,7 +49,7 @@ public class WebViewMJHostApi : IWebViewMJHostApi
     }
 
     /// <summary>打印任务队列</summary>
-    private  Queue<RequestBizAppSvrGetPrintHtmlDTO> queue;
+    private  ConcurrentQueue<RequestBizAppSvrGetPrintHtmlDTO> queue;
    
     /// <summary>后端请求用的基础数据</summary>
     private RequestDataBase requestHead=default!;
@@ -382,7 +382,7 @@ public class WebViewMJHostApi : IWebViewMJHostApi
         //重新初始化一次标识
         PositionFlag = -1;
         initPositionFlag(arr);
-        await File.WriteAllTextAsync(@"Config/LocalPrintOptions.json", json);
+        await Task.Run(() => File.WriteAllText(@"Config/LocalPrintOptions.json", json));
 
         return "OK";
     }

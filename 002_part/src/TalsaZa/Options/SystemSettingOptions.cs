@@ -12,7 +12,7 @@ namespace TalsaZa.Options
         {
             get
             {
-                if (siteRoot.EndsWith('/')) { return siteRoot; }
+                if (siteRoot.EndsWith("/")) { return siteRoot; }
                 return siteRoot + '/';
             }
             set
