@@ -17,14 +17,16 @@ namespace TalsaZa
         private readonly SystemSettingOptions config;
         private readonly IWebViewMJHostApi hostApi;
         private readonly IMjPipe pipe;
+        private readonly FrmGlobalSettings settings;
 
         private Microsoft.Web.WebView2.WinForms.WebView2 SecondScreenWebView { get; set; }
 
-        public FrmMain(IWebViewMJHostApi hostApi, IMjPipe pipe, IOptions<SystemSettingOptions> config) : this()
+        public FrmMain(IWebViewMJHostApi hostApi, IMjPipe pipe, IOptions<SystemSettingOptions> config, FrmGlobalSettings settings) : this()
         {
             this.config = config.Value;
             this.hostApi = hostApi;
             this.pipe = pipe;
+            this.settings = settings;
         }
 
         public FrmMain()
@@ -57,6 +59,7 @@ namespace TalsaZa
 
             // 托盘菜单项
             var menu = new ContextMenuStrip();
+            menu.Items.Add("系统设置", null, (o, s) => settings.ShowDialog());
             menu.Items.Add("退出", null, (o, s) =>
             {
                 // 退出按钮的逻辑
