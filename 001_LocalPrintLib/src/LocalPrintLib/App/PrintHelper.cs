@@ -201,7 +201,7 @@ namespace RALRAREX.Libs.LocalPrint
                                 }
                             }
 
-                            colcnt++;
+                            colcnt += colspan;
 
                             List<Cell> cells = row.Cells;
                             Cell c = new Cell();
@@ -237,7 +237,7 @@ namespace RALRAREX.Libs.LocalPrint
                             SizeF size = e.Graphics.MeasureString(td.Value, font2);
                             float columnWidth = size.Width;
 
-                            if (colcnt > 0 && colcnt == trs.Cells.Count - 1)
+                            if (colcnt > 0 && colcnt == table.Widths.Count - 1)
                             {
                                 xPos = _Width - columnWidth;
                             }
