@@ -56,7 +56,7 @@ namespace TalsaZa
             return _config;
         }
 
-        private static void ConfigureServices(IServiceCollection service)
+        internal static void ConfigureServices(IServiceCollection service)
         {
             //options
             _ = service.AddOptions();
