@@ -30,6 +30,7 @@ while (true)
         var flag = (int?)Field(data, "PositionFlag") ?? 0;
         sessionId = (string?)Field(json, "SessionID") ?? "";
         keys = string.Join(",", keyIds);
+        var receipt = Receipt((int?)Field(data, "BizTypeID") ?? 0, (bool?)Field(data, "IsRepeat") ?? false, keyIds);
         object respond = sessionId.Length == 0
             ? new { ErrorCode = 1, ErrorMessage = "SessionID 不能为空" }
             : new
@@ -38,11 +39,7 @@ while (true)
                 ErrorMessage = "",
                 Data = new
                 {
-                    Datas = Enumerable.Range(0, 32).Where(i => (flag >> i & 1) == 1).Select(i => new
-                    {
-                        Html = Receipt((int?)Field(data, "BizTypeID") ?? 0, (bool?)Field(data, "IsRepeat") ?? false, keyIds),
-                        Index = i
-                    })
+                    Datas = Enumerable.Range(0, 32).Where(i => (flag >> i & 1) == 1).Select(i => new { Html = receipt, Index = i })
                 }
             };
         body = JsonConvert.SerializeObject(respond);
