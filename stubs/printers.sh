@@ -4,6 +4,7 @@
 set -e
 conf=/etc/cups/cups-pdf.conf
 grep -q '^Out /var/spool/cups-pdf/receipts$' $conf || sed -i 's|^Out .*|Out /var/spool/cups-pdf/receipts|; s|^#Label 0|Label 1|' $conf
+mkdir -p /var/spool/cups-pdf/receipts
 lpstat -r 2>/dev/null | grep -q 'is running' || cupsd
 for queue in Receipt80 Receipt58; do
   lpstat -p $queue >/dev/null 2>&1 || lpadmin -p $queue -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
