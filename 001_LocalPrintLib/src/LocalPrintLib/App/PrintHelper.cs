@@ -188,14 +188,16 @@ namespace RALRAREX.Libs.LocalPrint
                             }
 
                             float columnWidth = e.Graphics.MeasureString(colValue.Replace(StringTable.Filler(), StringTable.FillerReplacement()), font2).Width;
-                            if (rowcnt == 1)
+                            if (rowcnt == 1 || colcnt >= table.Widths.Count)
                             {
-                                table.Widths.Add(columnWidth);
-
+                                while (table.Widths.Count < colcnt + colspan)
+                                {
+                                    table.Widths.Add(table.Widths.Count == colcnt ? columnWidth : 0);
+                                }
                             }
                             else if (colspan == 1 && table.Widths[colcnt] < columnWidth)
                             {
-                                if (!(table.Table_[0].Cells[colcnt].Value.EndsWith(StringTable.Filler())))
+                                if (!table.Table_[0].Cells.Where((h, i) => table.Table_[0].Cells.Take(i).Sum(p => p.Colspan) == colcnt).Any(h => h.Value.EndsWith(StringTable.Filler())))
                                 {
                                     table.Widths[colcnt] = columnWidth;
                                 }
@@ -258,7 +260,7 @@ namespace RALRAREX.Libs.LocalPrint
                                 e.Graphics.DrawString(td.Value, font2, brush, xPos, yPos);
                             }
 
-                            xPos += table.Widths[colcnt];
+                            xPos += table.Widths.Skip(colcnt).Take(td.Colspan).Sum();
                             colcnt += td.Colspan;
                         }
 
