@@ -98,13 +98,13 @@ public class HostApiTests
         Assert.Equal("请选择打印机", await api.SavePrintConfig(3, "", true, 0));
         Assert.Equal("找不到打印机NoSuchPrinter", await api.SavePrintConfig(3, "NoSuchPrinter", true, 0));
         Assert.Equal("OK", await api.SavePrintConfig(2, "Receipt58", true, -200));
-        Assert.Equal("OK", await api.SavePrintConfig(3, "Receipt80", true, -280));
+        Assert.Equal("OK", await api.SavePrintConfig(31, "Receipt80", true, -280));
         var saved = JObject.Parse(File.ReadAllText("Config/LocalPrintOptions.json"))["Printers"]!.ToString(Formatting.None);
         Assert.Equal(saved, api.GetLocalPrintPositions());
         Assert.Equal(4, JArray.Parse(saved).Count(p => (bool)p["Enable"]!));
         api.SetSession("s1", "t1", "1.0.0");
         var before = TestEnv.Receipts();
-        api.Print(1, true, "A003");
+        Assert.Equal("OK", api.Print(1, true, "A003"));
         TestEnv.WaitFor(() => TestEnv.Receipts() == before + 4);
     }
 

@@ -126,7 +126,7 @@ public class WebViewMJHostApi : IWebViewMJHostApi
             return "请先初始化";
         }
         initPositionFlag(printeSetting.Printers);
-        if (PositionFlag <= 0)
+        if (PositionFlag == 0)
         {
             return "未启用打印机";
         }
