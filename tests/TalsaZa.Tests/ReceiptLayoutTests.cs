@@ -86,10 +86,11 @@ public class ReceiptLayoutTests
         Assert.Equal(Columns(plain, Lines(plain)[1]), Columns(spanned, lines[1]));
         const string longer = "<tr><td>TEA</td><td>2</td><td>36.00</td><td>X</td></tr></table>";
         var wider = Draw("<table><tr><td colspan=\"2\">TOTAL</td><td>SUM</td></tr>" + longer);
-        Assert.Equal(2, Lines(wider).Count);
-        Assert.InRange(Columns(wider, Lines(wider)[1]).Last(), Width - 4, Width + 4);
+        var widerLines = Lines(wider);
+        Assert.Equal(2, widerLines.Count);
+        Assert.InRange(Columns(wider, widerLines[1]).Last(), Width - 4, Width + 4);
         var empty = Draw("<table><tr><td>TOTAL</td><td></td><td>SUM</td></tr>" + longer);
-        Assert.Equal(Columns(empty, Lines(empty)[0]), Columns(wider, Lines(wider)[0]));
+        Assert.Equal(Columns(empty, Lines(empty)[0]), Columns(wider, widerLines[0]));
     }
 
     [Fact]
