@@ -37,10 +37,10 @@ case "$1" in
     ;;
   start)
     install
-    dotnet build 002_part/src/TalsaZa
+    dotnet build src/TalsaZa
     dotnet build stubs/SaasServer
     mono stubs/SaasServer/bin/Debug/net48/SaasServer.exe 127.0.0.1 $PORT & pids+=($!)
-    out=002_part/src/TalsaZa/bin/Debug/net48
+    out=src/TalsaZa/bin/Debug/net48
     cp -n stubs/Config/*.json $out/Config/
     display
     (cd $out && mono TalsaZa.exe)
