@@ -36,7 +36,7 @@ namespace TalsaZa
             this.FormBorderStyle = FormBorderStyle.None;
             this.ClientSize = new Size(picSplash.Image.Width, picSplash.Image.Height);
             this.picSplash.Size = this.ClientSize;
-            CreateTryMenu();
+            CreateTrayMenu();
         }
 
         void ShowMe()
@@ -51,7 +51,7 @@ namespace TalsaZa
             this.Activate();
         }
 
-        void CreateTryMenu()
+        void CreateTrayMenu()
         {
             var trayIcon = new NotifyIcon();
             trayIcon.Icon = GetIcon();
@@ -76,11 +76,11 @@ namespace TalsaZa
             
         }
 
-        bool loadPrinterFlag = false;
-        private async Task loadPrinters()
+        bool pageLoadedFlag = false;
+        private async Task onPageLoaded()
         {
-            if (loadPrinterFlag) { return; }
-            loadPrinterFlag = true;
+            if (pageLoadedFlag) { return; }
+            pageLoadedFlag = true;
 
             try
             {
@@ -194,7 +194,7 @@ namespace TalsaZa
 
         private async void webMain_NavigationCompleted(object sender, Microsoft.Web.WebView2.Core.CoreWebView2NavigationCompletedEventArgs e)
         {
-            await loadPrinters();
+            await onPageLoaded();
         }
 
         private void FrmMain_FormClosing(object sender, FormClosingEventArgs e)

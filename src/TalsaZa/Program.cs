@@ -22,8 +22,8 @@ namespace TalsaZa
             var provider = services.BuildServiceProvider();
             var currentProcess = Process.GetCurrentProcess();
             var currentProcessName = currentProcess.ProcessName;
-            var elapsedProcesses = Process.GetProcessesByName(currentProcessName);
-            foreach (var process in elapsedProcesses)
+            var sameNameProcesses = Process.GetProcessesByName(currentProcessName);
+            foreach (var process in sameNameProcesses)
             {
                 if (process.Id != currentProcess.Id)
                 {

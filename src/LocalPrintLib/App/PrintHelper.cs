@@ -56,7 +56,7 @@ namespace RALRAREX.Libs.LocalPrint
             _PrintDocument.PrinterSettings.DefaultPageSettings.Margins = margins;
             _PrintDocument.DefaultPageSettings.Landscape = false;
             _PrintDocument.PrintPage += _PrintDocument_PrintPage;
-            _PrintDocument.BeginPrint += _PrintDocument_PrintPage;
+            _PrintDocument.BeginPrint += _PrintDocument_BeginPrint;
             _Regex = new Regex(StringTable.CellPattern(), RegexOptions.IgnoreCase);
             if (string.IsNullOrEmpty(FontFamily))
             {
@@ -83,7 +83,7 @@ namespace RALRAREX.Libs.LocalPrint
             set => _Text = value == null ? string.Empty : value.Replace(StringTable.EscapedNewLine(), StringTable.LineBreak()).Replace('\n', '\r');
         }
 
-        private void _PrintDocument_PrintPage(object sender, PrintEventArgs e)
+        private void _PrintDocument_BeginPrint(object sender, PrintEventArgs e)
         {
         }
 
@@ -197,7 +197,7 @@ namespace RALRAREX.Libs.LocalPrint
                             }
                             else if (colspan == 1 && table.Widths[colcnt] < columnWidth)
                             {
-                                if (!table.Table_[0].Cells.Where((h, i) => table.Table_[0].Cells.Take(i).Sum(p => p.Colspan) == colcnt).Any(h => h.Value.EndsWith(StringTable.Filler())))
+                                if (!table.Rows[0].Cells.Where((h, i) => table.Rows[0].Cells.Take(i).Sum(p => p.Colspan) == colcnt).Any(h => h.Value.EndsWith(StringTable.Filler())))
                                 {
                                     table.Widths[colcnt] = columnWidth;
                                 }
@@ -213,7 +213,7 @@ namespace RALRAREX.Libs.LocalPrint
 
                         }
 
-                        table.Table_.Add(row);
+                        table.Rows.Add(row);
                         line = line.Substring(endPos + StringTable.RowEnd().Length);
                     } while (!(line == StringTable.TableEnd()) && startPos > -1);
                     float remainWidth = _Width - table.Widths.Sum();
@@ -229,7 +229,7 @@ namespace RALRAREX.Libs.LocalPrint
                         table.Widths[0] = table.Widths[0] + remainWidth;
                     }
                     lineCount = 0;
-                    foreach (Row trs in table.Table_)
+                    foreach (Row trs in table.Rows)
                     {
                         lineCount++;
                         xPos = MarginLeft;
@@ -376,7 +376,7 @@ namespace RALRAREX.Libs.LocalPrint
 
     internal class Table
     {
-        public List<Row> Table_ { get; set; } = new List<Row>(); // 행 : Row
+        public List<Row> Rows { get; set; } = new List<Row>(); // 행 : Row
 
         public List<float> Widths { get; set; } = new List<float>(); // Column Widths
     }
