@@ -84,9 +84,8 @@ namespace TalsaZa
 
             try
             {
-                var webView21 = webMain;
-                webView21.CoreWebView2.AddHostObjectToScript("MJHostApi", hostApi);
-                webView21.CoreWebView2.DocumentTitleChanged += webMain_DocumentTitleChanged;
+                webMain.CoreWebView2.AddHostObjectToScript("MJHostApi", hostApi);
+                webMain.CoreWebView2.DocumentTitleChanged += webMain_DocumentTitleChanged;
                 await Task.Delay(1000);
                 await UpdateTitleAndIcon();
 

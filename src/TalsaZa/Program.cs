@@ -59,13 +59,13 @@ namespace TalsaZa
         internal static void ConfigureServices(IServiceCollection service)
         {
             //options
-            _ = service.AddOptions();
+            service.AddOptions();
             service.ConfigureAppSetting<SystemSettingOptions>();
             service.ConfigureAppSetting<LocalPrintOptions>();
             //Pipe
             service.AddSingleton<IMjPipe, MjPipe>();
             //self host object
-            _ = service.AddSingleton<IWebViewMJHostApi, WebViewMJHostApi>();
+            service.AddSingleton<IWebViewMJHostApi, WebViewMJHostApi>();
             service.AddSingleton<FrmMain>();
             service.AddSingleton<FrmGlobalSettings>();
 

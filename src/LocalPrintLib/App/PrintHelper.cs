@@ -172,9 +172,8 @@ namespace RALRAREX.Libs.LocalPrint
 
                         MatchCollection matches = _Regex.Matches(trStr);
 
-                        Row r = new Row();
-                        r.IsFirst = (rowcnt == 1);
-                        Row row = r;
+                        Row row = new Row();
+                        row.IsFirst = rowcnt == 1;
                         int colcnt = 0;
                         foreach (Match match in matches) // 열 Loop
                         {
@@ -205,11 +204,7 @@ namespace RALRAREX.Libs.LocalPrint
 
                             colcnt += colspan;
 
-                            List<Cell> cells = row.Cells;
-                            Cell c = new Cell();
-                            c.Value = colValue;
-                            c.Colspan = (colspan);
-                            cells.Add(c);
+                            row.Cells.Add(new Cell { Value = colValue, Colspan = colspan });
 
                         }
 
@@ -296,7 +291,6 @@ namespace RALRAREX.Libs.LocalPrint
                     line = line.Substring(lastIndex + StringTable.TableEnd().Length);
                 }
 
-                #region AAA
                 #region HorizontalRuleString
 
                 if (eString.StartsWith(StringTable.CenterTag()))
@@ -369,7 +363,6 @@ namespace RALRAREX.Libs.LocalPrint
 
                     lineCount++;
                 }
-                #endregion AAA
             }
         }
     }

@@ -7,6 +7,7 @@ using Microsoft.Web.WebView2.WinForms;
 using RALRAREX.Libs.LocalPrint;
 using TalsaZa.Interfaces;
 using TalsaZa.Options;
+using TalsaZa.Shared;
 using TalsaZa.VO.Request;
 using TalsaZa.VO.Respond;
 using Newtonsoft.Json;
@@ -398,13 +399,13 @@ public class WebViewMJHostApi : IWebViewMJHostApi
         {
             return OemCustomDisplay;
         }
-        var oemID = "0";
+        var oemID = ConstData.OemID;
         if (oemID.Length < 5)
         {
             return string.Empty;
         }
         RestRequest restRequest = new("api/SelfAppSvrOemQueryGrain/GetOemCustomDisplay", Method.Post);
-        restRequest.AddJsonBody(new RequestData<RequestSelfAppSvrGetOemDisplayDTO>(requestHead) { Data = new RequestSelfAppSvrGetOemDisplayDTO { OemID = "0" } });
+        restRequest.AddJsonBody(new RequestData<RequestSelfAppSvrGetOemDisplayDTO>(requestHead) { Data = new RequestSelfAppSvrGetOemDisplayDTO { OemID = ConstData.OemID } });
         try
         {
             var response =await httpClient.ExecuteAsync(restRequest);
@@ -418,7 +419,7 @@ public class WebViewMJHostApi : IWebViewMJHostApi
                 IsOem = true,
                 LogoImgUrl = "",
                 Mobile="",
-                OemID = "0",
+                OemID = ConstData.OemID,
                 OemName = "逸间云管理系统",
                 PcPageTitle = "逸间云管理系统",
                 ShPageTitle= "逸间云管理系统",
